@@ -159,13 +159,10 @@ namespace WELVALIA.CleanupUtility {
         /// the integrated realm key.
         /// </summary>
         private static IRealmStorage CreateRealmStorage() {
-            IRealmStorage integratedRealmStorage = null;
-            IRealmStorage crossRealmStorage = null;
-
             var realmKey = RealmUtils.GetIntegratedDomainRealmKey();
             string integratedDomainName = RealmUtils.GetIntegratedDomainName();
 
-            integratedRealmStorage = new ConstantRealmStorage(
+            var integratedRealmStorage = new ConstantRealmStorage(
                 new Realm() {
                     Key = realmKey, 
                     Name = integratedDomainName, 
@@ -174,7 +171,7 @@ namespace WELVALIA.CleanupUtility {
                     Settings = CreateIntegratedDomainRealmSettings(integratedDomainName)
                 },
                 () => CurrentDomainOrganizationalUnits.GetOrganizationalUnits(esaDomainHelper));
-            crossRealmStorage = new AdRealmStorage(esaDomainHelper, true);
+            var crossRealmStorage = new AdRealmStorage(esaDomainHelper, true);
 
             return new RealmStorageMerged(realmKey, integratedRealmStorage, crossRealmStorage);
         }
