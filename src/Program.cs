@@ -75,15 +75,15 @@ namespace WELVALIA.CleanupUtility {
 
             // The same credential storage feeds both the provisioning session provider and the
             // licensing service, and is later used for the clear calls.
-            var ecpSessionProvider = new SettingsLicensingCredentialStorage(esaProvider);
+            var credentialStorage = new SettingsLicensingCredentialStorage(esaProvider);
 
             try {
-                var provisioningServiceApi = new ThriftProvisioningServiceApi("https://provisioning.example/thrift/api/", new ProvisioningSessionProvider(ecpSessionProvider));
+                var provisioningServiceApi = new ThriftProvisioningServiceApi("https://provisioning.example/thrift/api/", new ProvisioningSessionProvider(credentialStorage));
 
                 var productLicInfo = new ESAProductLicInfo();
                 var ecpInfo = new ECP3Info(ECPHost: "ecp.example", ECPPort: 443, WebServerPublicKey: Constants.Constants.WebServerPublicKey);
                 var unitsInfo = new ESAUnitsInfo();
-                var licensingService = new LicensingService(provisioningServiceApi, ecpSessionProvider, esaProvider, new LicenseHandler(productLicInfo, ecpInfo, unitsInfo, CryptoHelper.EncryptStringToStringWithIV_Aes));
+                var licensingService = new LicensingService(provisioningServiceApi, credentialStorage, esaProvider, new LicenseHandler(productLicInfo, ecpInfo, unitsInfo, CryptoHelper.EncryptStringToStringWithIV_Aes));
 
                 // Deactivation errors are caught here so the local credential wipe below still
                 // runs; the outer handler covers failures while constructing the services.
@@ -112,8 +112,8 @@ namespace WELVALIA.CleanupUtility {
             try {
                 // Both clear calls share one try, so if the first throws the provisioning data is
                 // left in place.
-                ecpSessionProvider.Clear_ECP();
-                ecpSessionProvider.Clear_Provisioning();
+                credentialStorage.Clear_ECP();
+                credentialStorage.Clear_Provisioning();
             }
             catch (Exception ex) {
                 Logger.Error("Unexpected exception " + ex.Message + " during cleanup.");
